@@ -53,7 +53,7 @@ public class WheelGFX : MonoBehaviour
         {
             // Measured on the world y axis rather than in the collider's local frame.
             float magn = wheelCollider.transform.position.y - (hit.point.y) - wheelCollider.radius;
-            _transform.position = wheelCollider.transform.position + magn * Vector3.up;
+            _transform.position = wheelCollider.transform.position + magn * Vector3.down;
         }
         else
         {

@@ -251,7 +251,7 @@ public class WheelsManager : MonoBehaviour
         if (groundedL)
             Car._rigidbody.AddForceAtPosition(RearL_T.up * -antiRollForce, RearL_T.position);
         if (groundedR)
-            Car._rigidbody.AddForceAtPosition(RearR_T.up * -antiRollForce, RearR_T.position);
+            Car._rigidbody.AddForceAtPosition(RearR_T.up * antiRollForce, RearR_T.position);
 
         if (onOffroadWheels > 0)
         {
