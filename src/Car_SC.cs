@@ -27,6 +27,7 @@ public class Car_SC : MonoBehaviour
     internal bool currentShieldActive;
     internal bool currentSpeedUpActive;
     internal int obstaclesHit;
+    float lastDistanceFromPath;
 
     void Awake()
     {
@@ -49,8 +50,10 @@ public class Car_SC : MonoBehaviour
         {
             WheelSet.accelerationForce = true;
             WheelSet.breakingTorque = false;
-            // The path's side and distance in the car's frame; WheelSet clamps to MaxSteering.
-            steering = WheelSet.relativeDistanceFromPath * 10;
+            // Towards the path's side, eased by how fast the car closes on it; WheelSet clamps the
+            // result to MaxSteering.
+            steering = WheelSet.relativeDistanceFromPath * 3 + (WheelSet.relativeDistanceFromPath - lastDistanceFromPath) / Time.deltaTime * 3;
+            lastDistanceFromPath = WheelSet.relativeDistanceFromPath;
         }
         else
         {

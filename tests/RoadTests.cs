@@ -12,7 +12,8 @@ public class RoadTests
         Anchors(c).SelectMany(a => a).Select(a =>
         {
             GameObject p = c.PropsList.Concat(c.ObstaclesList).FirstOrDefault(g => Vector3.Distance(g.transform.position, a.position) < 0.01f);
-            return p == null ? "-" : p.name + DataTypes.FloatToByte(p.transform.rotation.eulerAngles.y, 0, 360);
+            // Bytes 0 and 255 are both a yaw of 0.
+            return p == null ? "-" : p.name + DataTypes.FloatToByte(p.transform.rotation.eulerAngles.y, 0, 360) % 255;
         })));
 
     static Transform[][] Anchors(RoadChunk c) => new[] { c.OuterProps, c.MiddleProps, c.InnerProps, c.TrackProps, c.Obstacles };
@@ -44,7 +45,7 @@ public class RoadTests
         string recorded = string.Join(";", b.chunks.SelectMany(c => Anchors(c).SelectMany((anchors, i) => anchors.Select(a =>
         {
             PropDef p = defs[i][at[i]++];
-            return p.index == 255 ? "-" : prefabs[i][p.index].name + "(Clone)" + p.rot;
+            return p.index == 255 ? "-" : prefabs[i][p.index].name + "(Clone)" + p.rot % 255;
         }))));
         Assert.Equal(recorded, Layout(s));
     }
