@@ -46,7 +46,7 @@ class Program
 
         Scene replay = Scene.Load(d);
         replay.Run(1);
-        bool same = b.chunks.Zip(replay.Builder.chunks, (x, y) => x.PropsList.Count == y.PropsList.Count).All(x => x);
-        Console.WriteLine($"replayed layout: {replay.Builder.chunks.Sum(c => c.PropsList.Count)} props, same counts per chunk {same}, static batch {replay.Builder.staticBatch.Count} objects ({replay.Builder.staticBatchCount} vertices counted)");
+        bool same = b.chunks.Zip(replay.Builder.chunks, (x, y) => x.PropsList.Select(p => p.name).SequenceEqual(y.PropsList.Select(p => p.name))).All(x => x);
+        Console.WriteLine($"replayed layout: {replay.Builder.chunks.Sum(c => c.PropsList.Count)} props, same props in the same order on every chunk {same}, static batch {replay.Builder.staticBatch.Count} objects ({replay.Builder.staticBatchCount} vertices counted)");
     }
 }

@@ -116,7 +116,6 @@ namespace UnityEngine
     {
         float[] m;
 
-        public float this[int row, int column] => m[row * 4 + column];
         public static Matrix4x4 identity => TRS(Vector3.zero, Quaternion.identity, Vector3.one);
 
         static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
