@@ -374,9 +374,8 @@ public class RoadChunk : MonoBehaviour
         if (!Player.Multiplayer)
         {
             //numero di bonus
-            int bonusNum = Random.Range(bSet.MinBonusesPerChunk, Mathf.Max(bSet.MaxBonusesPerChunk, bSet.Bonuses.Length) + 1);
-            // The count runs from Min up to the larger of Max and the number of bonus types,
-            // inclusive. For example, Min 1, Max 2 and 4 types gives 1 to 4.
+            int bonusNum = Random.Range(bSet.MinBonusesPerChunk, bSet.MaxBonusesPerChunk + 1);
+            // The count runs from Min up to Max, inclusive.
             for (i = 0; i < bonusNum; i++)
             {
                 //scelta posizione

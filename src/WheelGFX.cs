@@ -9,6 +9,7 @@ public class WheelGFX : MonoBehaviour
     WheelCollider wheelCollider;
     private Transform _transform;
     WheelHit hit;
+    float spin;
 
     void Awake()
     {
@@ -45,10 +46,10 @@ public class WheelGFX : MonoBehaviour
                 wheelCollider.steerAngle = 0;
             }
 
-        // rpm * 6 is degrees per second. The minus sign spins opposite to Wheel.FixedUpdate.
-        _transform.Rotate(0, wheelCollider.rpm * -6 * UnityEngine.Time.deltaTime, 0, Space.Self);
-        // Keeps the accumulated spin on x, takes steering on y, and pins z at 90 degrees.
-        _transform.localRotation = Quaternion.Euler(_transform.localRotation.eulerAngles.x, wheelCollider.steerAngle, 90f);
+        // rpm * 6 is degrees per second. The spin is kept here, as an Euler readback of x stops at 90.
+        spin += wheelCollider.rpm * 6 * UnityEngine.Time.deltaTime;
+        // Takes the accumulated spin on x, steering on y, and pins z at 90 degrees.
+        _transform.localRotation = Quaternion.Euler(spin, wheelCollider.steerAngle, 90f);
         if (wheelCollider.GetGroundHit(out hit))
         {
             // Measured on the world y axis rather than in the collider's local frame.

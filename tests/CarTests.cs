@@ -208,5 +208,8 @@ public class CarTests
         Input.SetKey(KeyCode.D, false);
         Assert.Equal(10, mesh.transform.parent.GetComponent<WheelCollider>().steerAngle);
         Assert.Equal(0.35f, mesh.transform.position.y, 4);
+        mesh.transform.parent.GetComponent<WheelCollider>().rpm = 500;
+        s.Run(2);
+        Assert.Equal(-0.5f, (mesh.transform.localRotation * Vector3.forward).z, 3);
     }
 }
