@@ -12,7 +12,6 @@ public class Wheel : MonoBehaviour
     public ParticleSystem OffroadFX;
     internal WheelCollider wheelCollider;
     private Transform _transform;
-    Vector3 down = new Vector3(0, -1, 0);
     WheelHit hit;
     Vector3 v3;
     Vector3 pivotLocalPosition;
@@ -51,7 +50,7 @@ public class Wheel : MonoBehaviour
     {
         // rpm * 6 is degrees per second (360 / 60). For example, 100 rpm over a 0.02 s step turns
         // the mesh 12 degrees.
-        WheelGfx.Rotate(wheelCollider.rpm * 6 * UnityEngine.Time.deltaTime, 0, 0, Space.Self);
+        WheelGfx.Rotate(wheelCollider.rpm * 6 * Time.deltaTime, 0, 0, Space.Self);
         Pivot.localRotation = Quaternion.Euler(0, wheelCollider.steerAngle, 0);
         if (wheelCollider.GetGroundHit(out hit))
         {
@@ -59,7 +58,7 @@ public class Wheel : MonoBehaviour
             // Depth of the contact below the wheel centre, minus the radius, kept within
             // 0..suspensionDistance.
             var magn = Mathf.Clamp(-v3.y - wheelCollider.radius, 0, wheelCollider.suspensionDistance);
-            Pivot.localPosition = down * magn + pivotLocalPosition;
+            Pivot.localPosition = Vector3.down * magn + pivotLocalPosition;
         }
         else
         {

@@ -47,7 +47,7 @@ public class WheelGFX : MonoBehaviour
             }
 
         // rpm * 6 is degrees per second. The spin is kept here, as an Euler readback of x stops at 90.
-        spin = (spin + wheelCollider.rpm * 6 * UnityEngine.Time.deltaTime) % 360;
+        spin = (spin + wheelCollider.rpm * 6 * Time.deltaTime) % 360;
         // Takes the accumulated spin on x, steering on y, and pins z at 90 degrees.
         _transform.localRotation = Quaternion.Euler(spin, wheelCollider.steerAngle, 90f);
         if (wheelCollider.GetGroundHit(out hit))

@@ -269,7 +269,7 @@ public class WheelsManager : MonoBehaviour
         if (mustSkid)
         {
             skidding = true;
-            skidTime -= UnityEngine.Time.fixedDeltaTime;
+            skidTime -= Time.fixedDeltaTime;
         }
         skidTime = Mathf.Clamp(skidTime, 0, 50);
         // When this fails, skid effects are neither started nor stopped and keep their last state.
@@ -450,7 +450,7 @@ public class WheelsManager : MonoBehaviour
             }
 
             if (Car.IsFollowedByCamera())
-                Drakkar.Rumbler.Play_Rumble(RoadBuilder.instance, Camera_SC.instance._cameraT, 0.2f, 0.1f * (Velocity / maxSpeed));
+                Rumbler.Play_Rumble(RoadBuilder.instance, Camera_SC.instance._cameraT, 0.2f, 0.1f * (Velocity / maxSpeed));
             obstacleHit = false;
             // The impulse point is one unit ahead, shifted sideways by the hit's lateral offset,
             // so side hits tip the car. The upward force scales with Velocity / maxSpeed.
