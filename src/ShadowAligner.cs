@@ -2,9 +2,7 @@ using UnityEngine;
 
 public class ShadowAligner : MonoBehaviour {
 
-    private RaycastHit hit;
     private Transform _transform;
-    private Vector3 rot;
 
    /// <summary>
    /// Copies the reference rotation, then spins about world up by minus the local yaw, leaving

@@ -54,8 +54,6 @@ public class WheelsManager : MonoBehaviour
     float maxSpeed;
     float currentMaxSpeed;
     WheelFrictionCurve friction;
-    bool test;
-    float testTime;
     Renderer _renderer;
 
     void Start()
