@@ -62,11 +62,8 @@ public class RoadObstacle : RoadProp
             {
                 v += Camera_SC.instance._transform.forward * 2;
             }
-            if (CollisionFX)
-            {
-                Drakkar.D_MainSpawner.spawn(CollisionFX);
-                Drakkar.D_MainSpawner.instance.tr.position = v;
-            }
+            Drakkar.D_MainSpawner.spawn(CollisionFX);
+            Drakkar.D_MainSpawner.instance.tr.position = v;
         }
         this.gameObject.SetActive(false);
     }

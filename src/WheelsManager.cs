@@ -223,7 +223,7 @@ public class WheelsManager : MonoBehaviour
         grounded |= groundedR;
         if (groundedR)
         {
-            travelR = (-RearR.transform.InverseTransformPoint(RR_hit.point).y - RearR.wheelCollider.radius) / RearR.wheelCollider.suspensionDistance;
+            travelR = (-RearR_T.InverseTransformPoint(RR_hit.point).y - RearR.wheelCollider.radius) / RearR.wheelCollider.suspensionDistance;
             if (Car._transform.up.y > 0.4f && RR_hit.collider.gameObject.layer == OffroadLayer)
             {
                 onOffroadWheels++;
@@ -298,7 +298,7 @@ public class WheelsManager : MonoBehaviour
         // A shield divides the off-road penalty by 3. For example, a decrease of 30 on two
         // off-road wheels costs 60, or 20 with a shield.
         maxSpeed = Car.EngineConfig.MaxSpeed - onOffroadWheels * (Car.EngineConfig.OffRoadSpeedDecrease / (Car.currentShieldActive ? 3 : 1)) +
-                Car.EngineConfig.DownhillSpeedGain * Mathf.Clamp01(dot) + (Car.AI && Car.Sensors.chasing ? Car.Sensors.ChasingVelocityBonus : 0) +
+                Car.EngineConfig.DownhillSpeedGain * dot + (Car.AI && Car.Sensors.chasing ? Car.Sensors.ChasingVelocityBonus : 0) +
                 (Car.HasSpeedUp() ? Car.BonusConfig.SpeedMaxVelocityIncrease : 0);
 
         if (Car.AI && Car.IsLocalCar())
@@ -454,7 +454,6 @@ public class WheelsManager : MonoBehaviour
             // so side hits tip the car. The upward force scales with Velocity / maxSpeed.
             v3 = carPos + Car._transform.forward + Car._transform.right * Car._transform.InverseTransformPoint(impulse).x;
             Car._rigidbody.AddForceAtPosition(Vector3.up * 1000 * (Velocity / maxSpeed), v3, ForceMode.Impulse) ;
-            applyImpulse = false;
         }
 
     }
