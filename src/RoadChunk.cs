@@ -143,8 +143,8 @@ public class RoadChunk : MonoBehaviour
     /// </summary>
     public void BuildPropsFromDescriptor(TrackDescriptor desc, GameObject[] props,PROPS_TYPE type,ref int counter)
     {
-        Transform[] local=null;
-        PropDef[] pDef=null;
+        Transform[] local;
+        PropDef[] pDef;
         switch (type)
         { 
             case PROPS_TYPE.OUTER:
@@ -202,8 +202,8 @@ public class RoadChunk : MonoBehaviour
     /// </summary>
     public void BuildPropsFromDescriptor(TrackDescriptor desc, GameObject[] props, PROPS_TYPE type)
     {
-        Transform[] local = null; 
-        PropDef[] pDef = null;
+        Transform[] local;
+        PropDef[] pDef;
         switch (type)
         {
             case PROPS_TYPE.OUTER:
@@ -323,10 +323,8 @@ public class RoadChunk : MonoBehaviour
     /// </summary>
     public void BuildObstaclesFromDescriptor(TrackDescriptor desc, GameObject[] props, ref int counter)
     {
-        Transform[] local = null;
-        PropDef[] pDef = null;
-        pDef = desc.Obstacles;
-        local = this.Obstacles;
+        Transform[] local = this.Obstacles;
+        PropDef[] pDef = desc.Obstacles;
         foreach (Transform t in local)
         {
             if (pDef[counter].index < 255)

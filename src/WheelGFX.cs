@@ -53,12 +53,12 @@ public class WheelGFX : MonoBehaviour
         if (wheelCollider.GetGroundHit(out hit))
         {
             // Measured on the world y axis rather than in the collider's local frame.
-            float magn = wheelCollider.transform.position.y - (hit.point.y) - wheelCollider.radius;
+            float magn = wheelCollider.transform.position.y - hit.point.y - wheelCollider.radius;
             _transform.position = wheelCollider.transform.position + magn * Vector3.down;
         }
         else
         {
-            _transform.position = wheelCollider.transform.position + Vector3.down * (wheelCollider.suspensionDistance);
+            _transform.position = wheelCollider.transform.position + Vector3.down * wheelCollider.suspensionDistance;
         }
 
     }
